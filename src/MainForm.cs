@@ -52,7 +52,7 @@ namespace EP_USB_TEST
 
 		//SPIFlash
 		private string									m_strFilename;
-        private string                                  BRIVERIA_OSD_File_Name = ".\\BRIVERIA_OSD";
+        private string                                  BRIVERIA_OSD_File_Name = "BRIVERIA_OSD";
         public MainForm()
 		{
 			InitializeComponent();
@@ -1029,7 +1029,7 @@ namespace EP_USB_TEST
                     System.IO.FileInfo f = new System.IO.FileInfo(file.FileName);
 
                     //取得完整檔名
-                    m_strFilename = f.Directory + "\\" + f.Name.Substring(0, f.Name.Length - 4);
+                    m_strFilename = Path.Combine(f.DirectoryName, f.Name.Substring(0, f.Name.Length - 4));
                     label_Update_msg.Text = m_strFilename;
                 }
             }
