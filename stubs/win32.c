@@ -151,6 +151,15 @@ static void panel(const uint8_t *d)
 	reply(d[0], ok ? ACCEPTED : 0);
 }
 
+/* the device path as UTF-16, with its terminating zero */
+static void wide_path(uint8_t *dst)
+{
+	for (size_t i = 0; i < sizeof device_path; i++) {
+		dst[2 * i] = device_path[i];
+		dst[2 * i + 1] = 0;
+	}
+}
+
 /* ---- hid.dll, setupapi.dll ---- */
 
 void HidD_GetHidGuid(GUID *guid) { *guid = hid_guid; }
@@ -176,10 +185,7 @@ int SetupDiGetDeviceInterfaceDetailW(void *set, SP_DEVICE_INTERFACE_DATA *data, 
 		*required = need;
 	if (!detail || size < need)
 		return 0;
-	for (size_t i = 0; i < sizeof device_path; i++) {
-		detail[4 + 2 * i] = device_path[i];
-		detail[5 + 2 * i] = 0;
-	}
+	wide_path(detail + 4);
 	return 1;
 }
 
@@ -269,8 +275,7 @@ static void post(intptr_t event)
 		broadcast.size = sizeof broadcast;
 		broadcast.type = DBT_DEVTYP_DEVICEINTERFACE;
 		broadcast.guid = hid_guid;
-		for (size_t i = 0; i < sizeof device_path; i++)
-			broadcast.name[i] = device_path[i];
+		wide_path((uint8_t *)broadcast.name);
 	}
 	/* attached only while posting: Mono waits at exit for the threads attached to it */
 	thread = thread_attach(domain);
