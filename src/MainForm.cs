@@ -153,7 +153,7 @@ namespace EP_USB_TEST
 
 		private void HandleException(string strMsgException, int Tab_select)
 		{
-			string message = String.Format("Error : " + strMsgException);
+			string message = String.Format("Error : {0}", strMsgException);
 			switch (Tab_select)
 			{
 				case 1: this.Invoke(new UpBlockMsgDelegate(UpBlock_ErrorMsg), new Object[] { message, Color.Red }); break;
@@ -280,7 +280,7 @@ namespace EP_USB_TEST
                     strFileName_seg = strFileName + ".H" + string.Format("{0:D02}", idx);
                     if (false == System.IO.File.Exists(strFileName_seg))
                     {
-                        message = String.Format("Error : " + strFileName_seg + " is not exist");
+                        message = String.Format("Error : {0} is not exist", strFileName_seg);
                         this.Invoke(new UpBlockMsgDelegate(UpBlockMsg), new Object[] { message, Color.Red });
                         return;
                     }
@@ -353,7 +353,7 @@ namespace EP_USB_TEST
 						{
 							if (u16_bank_start[0] == 0 || u16_bank_start[idx] > u16_bank_end[idx])
 							{
-								message = String.Format("File(" + strFileName_seg + ") is not correct [0x{0:X4} - 0x{1:X4}]", u16_bank_start[idx], u16_bank_end[idx]);
+								message = String.Format("File({0}) is not correct [0x{1:X4} - 0x{2:X4}]", strFileName_seg, u16_bank_start[idx], u16_bank_end[idx]);
 								this.Invoke(new UpBlockMsgDelegate(UpBlockMsg), new Object[] { message, Color.Red });
 								b_Pass = false;
 								break;
@@ -442,6 +442,7 @@ namespace EP_USB_TEST
 									break;
 								}
 							} while (b_resetPGM == false);
+							if (b_Pass == false) break;
 						}
 						else
 						{
@@ -527,12 +528,14 @@ namespace EP_USB_TEST
 										break;
 									}
 								}
+								if (b_Pass == false) break;
 							}
 						}
+						if (b_Pass == false) break;
 					}
 					else
 					{
-						message = String.Format("ELVAVEL OC Panel - " + strFileName_seg + " is not exist");
+						message = String.Format("ELVAVEL OC Panel - {0} is not exist", strFileName_seg);
 						this.Invoke(new UpBlockMsgDelegate(UpBlockMsg), new Object[] { message, Color.Red });
 					}
 
@@ -672,7 +675,7 @@ namespace EP_USB_TEST
 
 				if (false == System.IO.File.Exists(strFileName_ic_download))
 				{
-					message = String.Format("Error : " + strFileName_ic_download + " is not exist");
+					message = String.Format("Error : {0} is not exist", strFileName_ic_download);
 					this.Invoke(new UpBlockMsgDelegate(UpBlockMsg), new Object[] { message, Color.Red });
 					return;
 				}

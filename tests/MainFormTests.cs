@@ -17,7 +17,8 @@ namespace ELVAVEL_OC_Panel_FW.Tests
 	public class MainFormTests : IDisposable
 	{
 		static readonly string Panel = Environment.GetEnvironmentVariable("PANEL_IMAGE");
-		readonly string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+		//a folder name with braces, as a GUID in its usual form
+		readonly string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("B"));
 		readonly Random random = new Random(1);
 		MainForm form;
 
@@ -158,6 +159,34 @@ namespace ELVAVEL_OC_Panel_FW.Tests
 
 			Click("BTN_Update_Start_Click");
 			WaitFor(label, text, 10);
+		}
+
+		//unplugged during the jump to ICP mode or while programming bank 1: the update stops at that failure
+		[Theory]
+		[InlineData("Jumping To ICP_Mode")]
+		[InlineData("Programming Bk:1")]
+		public void Update_Unplugged_StopsAtTheFailure(string unplugAt)
+		{
+			foreach (string name in new[] { "NAME.H00", "NAME.H01", "NAME.H02" })
+				HexFileTests.Write(Path.Combine(dir, name), HexFileTests.Records(0x8000, Bytes(1024)));
+			Plug();
+			Open();
+			UseFirmware("NAME");
+
+			Click("BTN_Update_Start_Click");
+			WaitFor("label_Update_msg", unplugAt, 10);
+			File.Delete(Panel);
+			Thread update = (Thread)typeof(MainForm).GetField("m_thread", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
+			DateTime end = DateTime.Now.AddSeconds(25);
+			while (update.IsAlive && DateTime.Now < end)
+			{
+				Application.DoEvents();
+				Thread.Sleep(20);
+			}
+			Assert.False(update.IsAlive);
+			Assert.Contains("Fail", Text("label_Update_msg"), StringComparison.OrdinalIgnoreCase);
+			Assert.DoesNotContain("Set Bank", Text("label_Update_msg"));
+			Assert.DoesNotContain("Error", Text("m_labelMsg"));
 		}
 
 		[Fact]
