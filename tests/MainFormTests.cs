@@ -48,14 +48,20 @@ namespace ELVAVEL_OC_Panel_FW.Tests
 
 		string Text(string name) => form.Controls.Find(name, true)[0].Text;
 
-		void WaitFor(string name, string text, int seconds = 5)
+		//pumps the form's messages until done, or until the time is up
+		static void PumpUntil(Func<bool> done, int seconds)
 		{
 			DateTime end = DateTime.Now.AddSeconds(seconds);
-			while (!Text(name).Contains(text) && DateTime.Now < end)
+			while (!done() && DateTime.Now < end)
 			{
 				Application.DoEvents();
 				Thread.Sleep(20);
 			}
+		}
+
+		void WaitFor(string name, string text, int seconds = 5)
+		{
+			PumpUntil(() => Text(name).Contains(text), seconds);
 			Assert.Contains(text, Text(name));
 		}
 
@@ -177,12 +183,7 @@ namespace ELVAVEL_OC_Panel_FW.Tests
 			WaitFor("label_Update_msg", unplugAt, 10);
 			File.Delete(Panel);
 			Thread update = (Thread)typeof(MainForm).GetField("m_thread", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
-			DateTime end = DateTime.Now.AddSeconds(25);
-			while (update.IsAlive && DateTime.Now < end)
-			{
-				Application.DoEvents();
-				Thread.Sleep(20);
-			}
+			PumpUntil(() => !update.IsAlive, 25);
 			Assert.False(update.IsAlive);
 			Assert.Contains("Fail", Text("label_Update_msg"), StringComparison.OrdinalIgnoreCase);
 			Assert.DoesNotContain("Set Bank", Text("label_Update_msg"));
