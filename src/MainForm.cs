@@ -14,7 +14,7 @@ namespace EP_USB_TEST
 	{
 		#region 程式碼組態工具產生的程式碼
 		private System.Windows.Forms.Label m_labelMsg;
-        public const int m_nENumTiMeOuT = 15;
+        public const int m_nEnumTimeout = 15;
 
 		private System.Windows.Forms.OpenFileDialog openFileDialog1;
 		private System.Windows.Forms.ProgressBar progressBar1;
@@ -407,7 +407,7 @@ namespace EP_USB_TEST
 
 									message = String.Format("ELVAVEL OC Panel - Wait For USB Enumeration ");
 									Thread.Sleep(1000);
-									for (timeout = 0; timeout < m_nENumTiMeOuT; timeout++)
+									for (timeout = 0; timeout < m_nEnumTimeout; timeout++)
 									{
 										message += ".";
 										this.Invoke(new UpBlockMsgDelegate(UpBlockMsg), new Object[] { message, Color.Gray });
@@ -425,7 +425,7 @@ namespace EP_USB_TEST
 										Thread.Sleep(1000);
 
 									}
-									if (f_gat_status == false && timeout >= m_nENumTiMeOuT)
+									if (f_gat_status == false && timeout >= m_nEnumTimeout)
 									{
 										message = String.Format("ELVAVEL OC Panel - ICP_Mode Init Failed");
 										this.Invoke(new UpBlockMsgDelegate(UpBlockMsg), new Object[] { message, Color.Red });
@@ -578,7 +578,7 @@ namespace EP_USB_TEST
 						f_gat_status = false;
 						message = String.Format("ELVAVEL OC Panel - Wait For USB Enumeration ");
 						Thread.Sleep(1000);
-						for (timeout = 0; timeout < m_nENumTiMeOuT; timeout++)
+						for (timeout = 0; timeout < m_nEnumTimeout; timeout++)
 						{
 							message += ".";
 							this.Invoke(new UpBlockMsgDelegate(UpBlockMsg), new Object[] { message, Color.Gray });
@@ -593,7 +593,7 @@ namespace EP_USB_TEST
 							Thread.Sleep(1000);
 
 						}
-						if (f_gat_status == false && timeout >= m_nENumTiMeOuT)
+						if (f_gat_status == false && timeout >= m_nEnumTimeout)
 						{
 							message = String.Format("ELVAVEL OC Panel - EC_Mode Init Failed");
 							this.Invoke(new UpBlockMsgDelegate(UpBlockMsg), new Object[] { message, Color.Red });
@@ -933,7 +933,7 @@ namespace EP_USB_TEST
         public void Load_Hex_Ver()
         {
             int m_Fw_Ver = 0; //存最後一碼
-            byte[] data = new byte[m_nENumTiMeOuT]; //存string的陣列
+            byte[] data = new byte[m_nEnumTimeout]; //存string的陣列
             int data_len = 0;
             byte[] u8_data_buf = new byte[0x10000];
             UInt16[] u16_bank_start = new ushort[1];
@@ -947,7 +947,7 @@ namespace EP_USB_TEST
                 file.read(strFileName, u8_data_buf, ref u16_bank_start[0], ref u16_bank_end[0]);
 
                 m_Fw_Ver = u8_data_buf[0x2000];
-                for (data_len = 0; data_len < m_nENumTiMeOuT; data_len++)
+                for (data_len = 0; data_len < m_nEnumTimeout; data_len++)
                 {
                     if (u8_data_buf[0x2000 + 80 + data_len] == 0) break;
                     data[data_len] = u8_data_buf[0x2000 + 80 + data_len];
