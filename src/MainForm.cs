@@ -83,8 +83,8 @@ namespace EP_USB_TEST
 				SetStatus(CMessages.GetLastWin32ErrorToString(), Color.Black);
 			Marshal.FreeHGlobal(devBroadcastDeviceInterfaceBuffer);
 
-            Guid comPortGuid2 = new Guid(0x86E0D1E0, 0x8089, 0x11D0, 0x9C, 0xE4, 0x08, 0x00, 0x3E, 0x30, 0x1F, 0x73);
-            dbd.dbcc_classguid = comPortGuid2;
+            Guid comPortGuid = new Guid(0x86E0D1E0, 0x8089, 0x11D0, 0x9C, 0xE4, 0x08, 0x00, 0x3E, 0x30, 0x1F, 0x73);
+            dbd.dbcc_classguid = comPortGuid;
 			devBroadcastDeviceInterfaceBuffer = Marshal.AllocHGlobal(dbd.dbcc_size);
 			Marshal.StructureToPtr(dbd, devBroadcastDeviceInterfaceBuffer, true);
 			m_ComNotification = DM.RegisterDeviceNotification(this.Handle, devBroadcastDeviceInterfaceBuffer, Win32.DEVICE_NOTIFY_WINDOW_HANDLE);
@@ -304,8 +304,8 @@ namespace EP_USB_TEST
 			///////////////try flow///////////////
 			try
 			{
-				UInt16 u16_End_Addr = 0x3F;
-				UInt16 u16_Start_Addr = 0x38;
+				UInt16 u16_Cmd_End_Page = 0x3F;
+				UInt16 u16_Cmd_Start_Page = 0x38;
 
 				byte idx;
 				UInt16 u16_addr = 0;
@@ -476,7 +476,7 @@ namespace EP_USB_TEST
 						this.Invoke(new UpBlockProgressDelegate(UpBlockProgressMax), new Object[] { u8_end_page + 30 });
 						for (u8_page = u8_start_page; u8_page <= u8_end_page; u8_page++)
 						{
-							if (u8_page < u16_Start_Addr || u8_page > u16_End_Addr) //跳過CMD 那一頁
+							if (u8_page < u16_Cmd_Start_Page || u8_page > u16_Cmd_End_Page) //跳過CMD 那一頁
 							{
 								u16_addr = (ushort)(u8_page * 0x200);
 								Array.Copy(u8_data_buf, u16_addr, buf, 0, 0x200);
