@@ -104,7 +104,6 @@ namespace EP_USB_TEST
 		private void OnDeviceChanged(ref Message wndMessage)
 		{
 			DM.DEV_BROADCAST_HDR devBroadcastHeader = new DM.DEV_BROADCAST_HDR();
-			IntPtr par = wndMessage.WParam;
             if ((int)wndMessage.WParam == Win32.DBT_DEVICEREMOVECOMPLETE || (int)wndMessage.WParam == Win32.DBT_DEVICEARRIVAL)
 			{
 				devBroadcastHeader = (DM.DEV_BROADCAST_HDR)Marshal.PtrToStructure(wndMessage.LParam, typeof(DM.DEV_BROADCAST_HDR));
@@ -120,7 +119,6 @@ namespace EP_USB_TEST
 
         private void OnUSBChanged(bool bEnable)
         {
-            string message = String.Format(" ");
             if (bEnable == false)
             {
                 f_gat_status = false;
@@ -178,7 +176,6 @@ namespace EP_USB_TEST
         {
             if (m_thread != null) //如果thread存在
             {
-                System.Threading.ThreadState th_State = m_thread.ThreadState;
                 m_thread.Abort();
                 m_thread = null;
             }
@@ -234,7 +231,6 @@ namespace EP_USB_TEST
                 //刪除thread
                 if (m_thread != null) //如果thread存在
                 {
-                    System.Threading.ThreadState th_State = m_thread.ThreadState;
                     m_thread.Abort();
                     m_thread = null;
                 }
@@ -460,7 +456,7 @@ namespace EP_USB_TEST
 						m_usb.Open(m_strUSBSymbolicLinks[0]);
 						
 						u8_cmd[0] = 0xAB;
-						u8_cmd[1] = (byte)(idx);
+						u8_cmd[1] = idx;
 						u8_cmd[2] = 0;
 						u8_cmd[3] = 0;
 						u8_cmd[4] = 0;
@@ -761,7 +757,7 @@ namespace EP_USB_TEST
 						// Set Index
 						for (index = 0; index < 512; index++)
 						{
-							buf[index] = SPIdata[(long)(seg * 512) + index];
+							buf[index] = SPIdata[seg * 512 + index];
 						}
 
 						cmd[0] = 0x01;
@@ -938,8 +934,7 @@ namespace EP_USB_TEST
             byte[] u8_data_buf = new byte[0x10000];
             UInt16[] u16_bank_start = new ushort[1];
             UInt16[] u16_bank_end = new ushort[1];
-            string strFileName = BRIVERIA_OSD_File_Name;
-            strFileName = BRIVERIA_OSD_File_Name + ".H00";
+            string strFileName = BRIVERIA_OSD_File_Name + ".H00";
 
             if (true == System.IO.File.Exists(strFileName))
             {
@@ -952,8 +947,7 @@ namespace EP_USB_TEST
                     if (u8_data_buf[0x2000 + 80 + data_len] == 0) break;
                     data[data_len] = u8_data_buf[0x2000 + 80 + data_len];
                 }
-                System.Text.Encoding ASCIIEncoding = System.Text.Encoding.Default;
-                string _str = ASCIIEncoding.GetString(data, 0, data_len);
+                string _str = System.Text.Encoding.Default.GetString(data, 0, data_len);
 
                 this.groupBox1.Text =  string.Format("ELVAVEL OC Panel Firmware update: V1.0.0.{0:D}", m_Fw_Ver);
                 this.Update();
